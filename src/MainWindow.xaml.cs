@@ -43,6 +43,7 @@ namespace ZwUpdateHost
                     dlg.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     dlg.Topmost = true;
                     dlg.ShowDialog();
+                    Close();
                 }
                 else
                 {
@@ -169,6 +170,7 @@ namespace ZwUpdateHost
             UpdateControl.StartUpdate += downloadDataContext.StartUpdateEventHandler;
             downloadDataContext.DownloadFailedEvent -= DownloadFailedEventHandler;
             downloadDataContext.DownloadFailedEvent += DownloadFailedEventHandler;
+            CheckingControl.RedetectEvent += () => Task.Run(() => CheckConnection());
             Height = 160;
             CheckingControl.Width = Width;
             return true;
@@ -299,7 +301,7 @@ namespace ZwUpdateHost
                         Close();
                         return;
                     }
-                    if (downloadDataContext.CheckWhetherTheZALDELIXExistsAndCloseIt())
+                    if (downloadDataContext.CheckWhetherTheZWCADExistsAndCloseIt())
                     {
                         Close();
                         return;

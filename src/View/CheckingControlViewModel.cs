@@ -1,7 +1,7 @@
 using System.Windows;
 
 using ZwUpdateHost.Model;
-using ZwUpdateHost.Model.Service;
+using static ZwUpdateHost.Model.Service;
 using ZwUpdateHost.ViewModel;
 
 namespace ZwUpdateHost.View
