@@ -61,7 +61,6 @@ namespace ZwUpdateHost.Model
             {
                 var info = UpdateConfig.Instance.UpdataInfoDictionary.First().Value;
                 string folder = PackageFolder(info);
-                bool downloaded = false;
                 if (!File.Exists(info.DestinationPath) || !CheckMd5(info))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(info.DestinationPath));
@@ -71,16 +70,14 @@ namespace ZwUpdateHost.Model
                         Logger.Log("md5 mismatch: " + info.Url);
                         return DownloadState.DownloadFailed;
                     }
-                    downloaded = true;
-                }
-                // A package that was there already is extracted only when its folder is gone: a
-                // host started from that folder holds its exe open.
-                if (downloaded || !Directory.Exists(folder))
-                {
                     if (Directory.Exists(folder))
                     {
                         Directory.Delete(folder, true);
                     }
+                }
+                // A package that was there already keeps its folder: a host started from it holds its exe open.
+                if (!Directory.Exists(folder))
+                {
                     ZipFile.ExtractToDirectory(info.DestinationPath, folder);
                 }
                 return DownloadState.DownloadSucceed;
