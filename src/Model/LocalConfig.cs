@@ -43,7 +43,7 @@ namespace ZwUpdateHost.Model
         public bool IsInstall => Mode == ModeType.Install;
 
         /// <summary>
-        /// The name that tells this host's settings, pipe and mutex apart: PlugIn, or Year without one.
+        /// The name that tells this host's settings and pipe apart: PlugIn, or Year without one.
         /// </summary>
         public string HostKey => string.IsNullOrEmpty(PlugIn) ? Year : PlugIn;
 

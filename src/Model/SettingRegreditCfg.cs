@@ -18,7 +18,7 @@ namespace ZwUpdateHost.Model
 
         internal static string KeyPath => @"Software\ZwUpdHost\" + LocalConfig.Instance.HostKey;
 
-        public bool AutoUpdate { get; set; } = true;
+        public bool AutoUpdate { get; set; }
         public DateTime LazyUpdateTime { get; set; }
         public string IgnoreVersion { get; set; }
 
