@@ -91,7 +91,7 @@ namespace ZwUpdateHost
                             ///restart self
                             string[] param = Environment.GetCommandLineArgs();
                             var param_Right = param.Skip(1).ToArray();
-                            string s_Param = string.Join(" ", param_Right);
+                            string s_Param = string.Join(" ", param_Right.Select(p => p.Contains(" ") ? "\"" + p.Replace("\"", "\\\"") + "\"" : p));
                             s_Param += " /newSelf 1";
 
                             ProcessStartInfo processStartInfo = new ProcessStartInfo
@@ -238,8 +238,11 @@ namespace ZwUpdateHost
             }
             string requestedCulture = "Resource/" + lang + ".xaml";
             var d = rd.FirstOrDefault(r => r.Source.OriginalString.Equals(requestedCulture));
-            System.Windows.Application.Current.Resources.MergedDictionaries.Remove(d);
-            System.Windows.Application.Current.Resources.MergedDictionaries.Add(d);
+            if (d != null)
+            {
+                System.Windows.Application.Current.Resources.MergedDictionaries.Remove(d);
+                System.Windows.Application.Current.Resources.MergedDictionaries.Add(d);
+            }
 
         }
 

@@ -38,7 +38,7 @@ namespace ZwUpdateHost.View
         private void Stop()
         {
             animationTimer.Stop();
-            System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            System.Windows.Input.Mouse.OverrideCursor = null;
             animationTimer.Tick -= HandleAnimationTick;
         }
 

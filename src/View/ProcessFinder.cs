@@ -156,10 +156,10 @@ namespace ZwUpdateHost.View
                     Logger.Log(info);
 
                     // Any exception, including a PID that has already exited, is logged, then the
-                    // method pauses a second and returns, leaving the remaining PIDs untouched.
+                    // method pauses a second and goes on with the remaining PIDs.
                     System.Threading.Thread.Sleep(1000);
 
-                    return;
+                    continue;
                 }
             }
         }

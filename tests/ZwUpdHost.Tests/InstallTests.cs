@@ -86,6 +86,17 @@ namespace ZwUpdHost.Tests
         }
 
         [Fact]
+        public void TerminateGoesOnPastAProcessThatHasExited()
+        {
+            var exited = Process.Start("true");
+            exited.WaitForExit();
+            var running = Process.Start("sleep", "30");
+
+            ZwUpdateHost.View.ProcessFinder.TerminateProcesses(new[] { exited.Id, running.Id });
+            Assert.True(running.WaitForExit(5000));
+        }
+
+        [Fact]
         public void PendingInstallIsKeptUntilCleared()
         {
             UpdateServer.StartHost("", "25.0.1.0", "PendingTest");
