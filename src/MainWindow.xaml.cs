@@ -457,8 +457,7 @@ namespace ZwUpdateHost
             }
             else
             {
-                var year = LocalConfig.Instance.Year;
-                uniqueID = year + "_update";
+                uniqueID = LocalConfig.Instance.Year + "_update";
             }
             bool createNew;
             updateMutex = new Mutex(true, uniqueID, out createNew);
@@ -474,8 +473,7 @@ namespace ZwUpdateHost
 
         private bool CheckConfigAlreadyExist()
         {
-            var year = LocalConfig.Instance.Year;
-            string uniqueID = year + "_config";
+            string uniqueID = LocalConfig.Instance.Year + "_config";
             bool createNew;
             configMutex = new Mutex(true, uniqueID, out createNew);
 
@@ -528,9 +526,7 @@ namespace ZwUpdateHost
                 if (uploadInfo != null &&
                    (uploadInfo.date != null))
                 {
-                    DateTime Now = DateTime.Now;
-                    TimeSpan span = Now.Subtract(uploadInfo.date);
-                    int day = span.Days;
+                    int day = DateTime.Now.Subtract(uploadInfo.date).Days;
 
                     //pass if overtime
                     if (day > 30)

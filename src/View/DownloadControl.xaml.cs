@@ -87,7 +87,6 @@ namespace ZwUpdateHost.View
             // The location is joined without a separator, so it must end in a backslash.
             string sFilePath = sCadPath + "ZWCAD.exe";
             string sWorkingDir = sCadPath + "UserDataCache\\";
-            string sStartPar=LocalConfig.Instance.CadStartPar;
             ProcessStartInfo processStartInfo = new ProcessStartInfo
             {
                 FileName = sFilePath,

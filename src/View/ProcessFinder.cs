@@ -133,8 +133,7 @@ namespace ZwUpdateHost.View
                 {
                     using (Process process = Process.GetProcessById(pid))
                     {
-                        string log = $"Terminating process: {process.ProcessName} (PID: {pid})";
-                        Logger.Log(log);
+                        Logger.Log($"Terminating process: {process.ProcessName} (PID: {pid})");
                         process.Kill(); // Forcefully terminate
 
                         // A timeout is only logged, and the loop moves on to the next PID.
@@ -142,8 +141,7 @@ namespace ZwUpdateHost.View
 
                         if (!exited)
                         {
-                            log = "TerminateProcesses Failure";
-                            Logger.Log(log);
+                            Logger.Log("TerminateProcesses Failure");
                         }
                     }
 
@@ -151,9 +149,7 @@ namespace ZwUpdateHost.View
                 }
                 catch (System.Exception ex)
                 {
-                    string info = "TerminateProcesses Exception:";
-                    info += ex.ToString();
-                    Logger.Log(info);
+                    Logger.Log("TerminateProcesses Exception:" + ex);
 
                     // Any exception, including a PID that has already exited, is logged, then the
                     // method pauses a second and goes on with the remaining PIDs.
