@@ -20,7 +20,7 @@ namespace ZwUpdateHost.View
         /// 512 × 1024 × 1024 = 536,870,912 bytes. The long cast keeps the product 64-bit, so a
         /// first factor of 2048 or more (2 GB) still fits.
         /// </summary>
-        long MinDiskSpaceForInsatll = (long)512 * 1024 * 1024; // 0.5GB
+        long MinDiskSpaceForInstall = (long)512 * 1024 * 1024; // 0.5GB
         public DownloadControl()
         {
             InitializeComponent();
@@ -51,7 +51,7 @@ namespace ZwUpdateHost.View
             // The flag is set only after the disk check passes. It is cleared in finally whether
             // the close step stops the install early or StartInstall throws.
             if (bIsTaskRunning) return;
-            if (!ZwPreInstallValidator.VerifyDiskSpaceBeforeInstall(LocalConfig.Instance.InstallationDirectory,MinDiskSpaceForInsatll))
+            if (!ZwPreInstallValidator.VerifyDiskSpaceBeforeInstall(LocalConfig.Instance.InstallationDirectory,MinDiskSpaceForInstall))
             {
                 // 空间不足不继续往下执行，报错退出
                 string sInfo = string.Format(ZwUpdateResourceManager.GetLanguageResource("ID_Info_Insufficient_Disk_Space"), ZwPreInstallValidator.GetDriveName(LocalConfig.Instance.InstallationDirectory));
